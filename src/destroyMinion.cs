@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This effect carries no settings of its own.
+/// </summary>
+public class destroyMinion : effectParent
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// This effect carries no settings of its own.
+/// </summary>
+public class transmutedHorror : effectParent
+{
+
+}
