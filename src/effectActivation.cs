@@ -17,7 +17,8 @@ public class effectActivation : MonoBehaviour
         Player,
         Enemy,
         PlayerCustom,
-        EnemyCustom
+        EnemyCustom,
+        None
     }
     public FieldTarget fieldTarget;
     public enum CardTarget {

@@ -389,6 +389,10 @@ public class wrtcHandler : MonoBehaviour
     /// Frame layout: 4-byte length (payload + 8), 4-byte action, 4-byte promiseId, then payload,
     /// all in host byte order. A 20-byte payload gives a 32-byte frame with length field 28.
     /// </summary>
+    public void pushOutgoingMsg(uint action)
+    {
+        pushOutgoingMsg(action, 0, new Byte[0]);
+    }
     public void pushOutgoingMsg(uint action, uint promiseId, Byte[] rawBytes, int channelIndex = 0)
     {
         uint payloadSize = (uint)rawBytes.Length;
