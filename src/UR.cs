@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 //BASE CLASS FOR MAIN INFORMATION STORING AND NETWORKING (USEFUL REFERENCES)
 public class UR : MonoBehaviour
 {
-    static string serverURL = "://game-server.example";
+    static string serverURL = System.Environment.GetEnvironmentVariable("GAME_SERVER") ?? "://game-server.example";
     public static string httpURL = "http";
     public static string wsURL = "ws";
     public static string user;
@@ -122,9 +122,11 @@ public class UR : MonoBehaviour
     }
 
     public static void debug(string txt) {
+        Debug.Log(txt);
     }
 
     public static void debugError(string txt) {
+        Debug.LogError(txt);
     }
 
 }

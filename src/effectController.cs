@@ -676,9 +676,8 @@ public class effectController : MonoBehaviour {
         if (handArrowBody.activeSelf) { // more performant to have this check in this function than each handler on and off with it
             definiteTarget = findNearest();
 
-            if (definiteTarget != null) {
-                // Reading PlayerCard here assumes a CardField; face targets from NearestFace have
-                // none.
+            // Face targets from NearestFace have no CardField and no place in a field list.
+            if (definiteTarget != null && definiteTarget.GetComponent<CardField>() != null) {
                 nearestTeam = definiteTarget.GetComponent<CardField>().PlayerCard;
                 nearestPos = gController.findPosList(gController.getFieldList(nearestTeam), definiteTarget);
             }

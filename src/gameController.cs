@@ -483,8 +483,8 @@ public class gameController : MonoBehaviour {
                     tController.enemyNextPhase();
                     break;
                 case 5:
-                    if(msg.Length <= 8) { UR.debugError("RECIEVED INVALID ACTION LENGTH"); break; }
-                    tController.enemyEndTurn(msg[8]);
+                    if(msg.Length <= 8+4) { UR.debugError("RECIEVED INVALID ACTION LENGTH"); break; }
+                    tController.enemyEndTurn(msg[8+4]);
                     break;
                 //Cheats
                 case 6:

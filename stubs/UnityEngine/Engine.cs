@@ -48,6 +48,8 @@ namespace UnityEngine
 
         public static void AddAsset(string path, Object asset) { assets[path] = asset; }
 
+        public static void AddLayer(int index, string name) { LayerMask.names[index] = name; }
+
         /// <summary>Scenes take build indexes in the order they are added.</summary>
         public static void AddScene(string name, Action build) { scenes.Add(new KeyValuePair<string, Action>(name, build)); }
 
