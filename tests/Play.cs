@@ -1,0 +1,51 @@
+// Test helpers: one game per test run, booted as the host boots it, driven by the host's typed
+// commands with frames stepped fast.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+static class Play
+{
+    static Play() { GameHost.Boot(); }
+
+    /// <summary>Runs the commands in order and returns what they printed, logs included.</summary>
+    public static string Do(params string[] commands)
+    {
+        TextWriter before = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            foreach (string c in commands)
+            {
+                string shown = GameHost.Execute(c);
+                if (shown != null) output.WriteLine(shown);
+            }
+        }
+        finally { Console.SetOut(before); }
+        return output.ToString();
+    }
+
+    /// <summary>Opens a scene as a script would, and lets it start.</summary>
+    public static void Scene(string name)
+    {
+        SceneManager.LoadScene(name);
+        GameHost.Wait(0.1f);
+    }
+
+    public static T Find<T>() where T : Component
+    {
+        return Engine.Objects.Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+    }
+
+    /// <summary>Application.Quit ends the host; a test that quits lets the next one go on.</summary>
+    public static void ClearQuit()
+    {
+        typeof(Engine).GetProperty("QuitRequested").SetValue(null, false);
+    }
+}
