@@ -11,7 +11,14 @@ using UnityEngine.SceneManagement;
 
 static class Play
 {
-    static Play() { GameHost.Boot(); }
+    /// <summary>The player's deck as cardHandler made it at the start.</summary>
+    public static readonly int[] BootDeck;
+
+    static Play()
+    {
+        GameHost.Boot();
+        BootDeck = UR.CH.playerDeck.ToArray();
+    }
 
     /// <summary>Runs the commands in order and returns what they printed, logs included.</summary>
     public static string Do(params string[] commands)
