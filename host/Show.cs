@@ -14,6 +14,9 @@ static class Show
     {
         StringBuilder sb = new StringBuilder();
         sb.AppendLine("== " + SceneManager.GetActiveScene().name + " ==");
+        // A camera moved from the origin (a scroll) shifts the view of the world.
+        Camera cam = Camera.main;
+        if (cam != null && (cam.transform.position.x != 0 || cam.transform.position.y != 0)) sb.AppendLine("Main Camera" + pos(cam.gameObject));
         foreach (GameObject root in Engine.Objects.Where(g => g.transform.parent == null && g.activeSelf && g.GetComponent<Camera>() == null))
         {
             if (root.GetComponent<MonoBehaviour>() != null && IsHandler(root)) continue;
@@ -40,6 +43,8 @@ static class Show
     static void describe(StringBuilder sb, GameObject g, int depth, bool ui)
     {
         if (!g.activeSelf) return;
+        // Empty objects that the scripts instantiate (drop points and the like) are invisible.
+        if (g.name.EndsWith("(Clone)") && g.transform.childCount == 0 && g.GetComponents<Component>().Length == 1) return;
         StringBuilder line = new StringBuilder(g.name);
         bool whole = true;
         CardHand hand = g.GetComponent<CardHand>();

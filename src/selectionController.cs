@@ -238,9 +238,9 @@ public class selectionController : MonoBehaviour
 
         // A two-faction choice is matched whatever its order, so Pirate+Builder and Builder+Pirate
         // both take the same preset.
-        if (UR.chosenFaction[1] == -1)  //single faction
+        if (UR.chosenFaction.Contains(-1))  //single faction, in either slot
         {
-            switch(UR.chosenFaction[0])
+            switch(UR.chosenFaction.Max())
             {
                 case 0: //Pirate
                     pickCards(preConfDecks.PiratePreConfDeck);
