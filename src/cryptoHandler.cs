@@ -40,7 +40,8 @@ public class cryptoHandler : MonoBehaviour
         }
 
         byte[] pHand = gController.getHandList(true).Select(cH => (byte) cH.GetComponent<CardHand>().cGenRef.cId).ToArray();
-        byte[] eHand = gController.getHandList(false).Select(cH => (byte) cH.GetComponent<CardHand>().cGenRef.cId).ToArray();
+        // The enemy's face-down card backs have no CardHand and are left out.
+        byte[] eHand = gController.getHandList(false).Where(cH => cH.GetComponent<CardHand>() != null).Select(cH => (byte) cH.GetComponent<CardHand>().cGenRef.cId).ToArray();
         
         byte[] pField = gController.getFieldList(true).Select(cF => (byte) cF.GetComponent<CardField>().cGenRef.cId).ToArray();
         byte[] eField = gController.getFieldList(false).Select(cF => (byte) cF.GetComponent<CardField>().cGenRef.cId).ToArray();

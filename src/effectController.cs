@@ -594,6 +594,8 @@ public class effectController : MonoBehaviour {
 
     public void updateHoldTargets(bool startedHolding) {
         if (startedHolding) {
+            // A new card starts with no target, so one with nothing to aim at does not reuse the last.
+            definiteTarget = null;
 
             effectActivation effect = gController.heldCard.GetComponent<CardHand>().cGenRef.GetComponents<effectActivation>().Where(effect => effect.cardTarget == effectActivation.CardTarget.NearestCreature ||
             effect.cardTarget == effectActivation.CardTarget.NearestFace).FirstOrDefault<effectActivation>();

@@ -100,13 +100,14 @@ namespace UnityEngine
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 
+        /// <summary>The object itself is always searched; its children only while active, unless includeInactive.</summary>
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            if (!includeInactive && !activeInHierarchy) return default(T);
             T own = GetComponent<T>();
             if (own != null) return own;
             foreach (Transform child in transform.children.ToList())
             {
+                if (!includeInactive && !child.gameObject.activeInHierarchy) continue;
                 T found = child.gameObject.GetComponentInChildren<T>(includeInactive);
                 if (found != null) return found;
             }
