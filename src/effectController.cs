@@ -131,7 +131,8 @@ public class effectController : MonoBehaviour {
                     if(nearestTeam_Enemy == false && nearestPos == 0 && gController.getFieldList(false).Count <= 1 && cGen.cId != 18) {
                         return;
                     }
-                    definiteTarget = gController.findInList(gController.getFieldList(nearestTeam_Enemy), nearestPos_Enemy);
+                    definiteTarget = nearestPos_Enemy == 255 ? (nearestTeam_Enemy ? gController.facePos_Player : gController.facePos_Enemy).gameObject
+                        : gController.findInList(gController.getFieldList(nearestTeam_Enemy), nearestPos_Enemy);
                     if(cGen.cId == 14 && nearestPos == 0 && gController.getFieldList(true).Count == 0) {
                         return;
                     }else if(cGen.cId == 11) {
@@ -678,10 +679,12 @@ public class effectController : MonoBehaviour {
         if (handArrowBody.activeSelf) { // more performant to have this check in this function than each handler on and off with it
             definiteTarget = findNearest();
 
-            // Face targets from NearestFace have no CardField and no place in a field list.
-            if (definiteTarget != null && definiteTarget.GetComponent<CardField>() != null) {
-                nearestTeam = definiteTarget.GetComponent<CardField>().PlayerCard;
-                nearestPos = gController.findPosList(gController.getFieldList(nearestTeam), definiteTarget);
+            // Face targets from NearestFace have no CardField and no place in a field list: they
+            // are sent as position 255 of their side.
+            if (definiteTarget != null) {
+                CardField targetCard = definiteTarget.GetComponent<CardField>();
+                nearestTeam = targetCard != null ? targetCard.PlayerCard : definiteTarget == gController.facePos_Player.gameObject;
+                nearestPos = targetCard != null ? gController.findPosList(gController.getFieldList(nearestTeam), definiteTarget) : 255;
             }
 
             Vector2 arrowPos = Camera.main.ScreenToWorldPoint(Input.mousePosition) - definiteTarget.transform.position;

@@ -81,7 +81,9 @@ public class wsHandler : MonoBehaviour
                     } while (!result.EndOfMessage);
                     if (result.MessageType == WebSocketMessageType.Close)
                     {
-                        await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                        // After our own close the socket is already Closed and needs no answer.
+                        if (socket.State == WebSocketState.CloseReceived)
+                            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                         UnityEngine.Debug.Log(result.CloseStatusDescription);
                         break;
                     }
