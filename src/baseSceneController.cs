@@ -55,6 +55,8 @@ public class baseSceneController : MonoBehaviour
     public void clickSession()
     {
         UR.SH.changePhaseTurnSoud();
+        // An online session after an offline game is not the offline test (see clickOffline).
+        UR.introScene = 0;
         // An empty name gets a random one; names under four characters are padded with "0000", so
         // "ab" becomes "ab0000".
         if (string.IsNullOrEmpty(userInputField.text))

@@ -116,8 +116,9 @@ app.Map("/ws/{user}/{cards}/", async (HttpContext context, string user, string c
     Console.WriteLine($"player {user} left");
 });
 
+app.Start();
 Console.WriteLine($"listening on http://127.0.0.1:{port} (WebSocket at ws://127.0.0.1:{port}/ws/{{user}}/{{cards}}/)");
-app.Run();
+app.WaitForShutdown();
 return 0;
 
 // 120 characters: 40 three-digit ids, each 0..39 or 255 (empty slot). Returns the real cards, or null if malformed.
