@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -33,7 +34,8 @@ public class OnlineTests
             using (Proc opponent = Online.Pair(port))
             {
                 Assert.Contains("paired bob0000 with alice", server.Output);
-                Assert.Contains("Vampire", opponent.Output);
+                Assert.Contains("TurnTracker \"ENEMY TURN\"", opponent.Output);
+                Assert.Contains("TurnTracker \"PLAYER TURN\"", Play.Do("show"));
             }
         }
     }
@@ -101,5 +103,53 @@ public class OnlineTests
             Play.ClearQuit();
             UR.CH.playerDeck = Play.BootDeck.ToArray();
         }
+    }
+
+    static byte[] frame(uint action, params byte[] payload)
+    {
+        return BitConverter.GetBytes(payload.Length + 8).Concat(BitConverter.GetBytes(action)).Concat(BitConverter.GetBytes(0u)).Concat(payload).ToArray();
+    }
+
+    [Fact]
+    public void MessagesOfTheWrongLengthOrWithUnknownCardsAreRefusedAndATurnEndDrawsTheCardItsKeyHides()
+    {
+        Play.Scene("queueScene");
+        Play.Do("press Offline", "wait 0.5");
+        gameController game = Play.Find<gameController>();
+        string log = Play.Capture(_ => {
+            foreach (byte[] msg in new[] { frame(2, 1, 0, 1, 0), frame(3, 0), frame(5), frame(9), frame(2, 99, 0, 1, 0, 0), frame(11, 99, 0), frame(77) })
+                game.messageRecieved(msg);
+        });
+        Assert.Equal(4, log.Split("RECIEVED INVALID ACTION LENGTH").Length - 1);
+        Assert.Contains("RECIEVED INVALID CARD USE", log);
+        Assert.Contains("RECIEVED INVALID CARD RESURRECTION", log);
+        Assert.Contains("RECIEVED INVALID ACTION ID", log);
+        Assert.Equal((5, 0, 0), (game.getHandList(false).Count, game.getFieldList(false).Count, game.getFieldList(true).Count));
+        UR.CrH.hdb[1] = 0x3C;
+        game.messageRecieved(frame(5, 0x3C ^ 7));
+        Assert.Equal(7, game.getHandList(true).Last.Value.GetComponent<CardHand>().cGenRef.cId);
+    }
+
+    [Fact]
+    public void SceneStatesMoveOnlyAsTheMatrixAllows()
+    {
+        Play.Scene("queueScene");
+        UR.sState = UR.SceneState.Base;
+        UR.inSession();
+        UR.inQueue();
+        Assert.Equal(UR.SceneState.Queue, UR.sState);
+        UR.inSession();
+        UR.inNegotiation();
+        Assert.Equal(UR.SceneState.Negotiation, UR.sState);
+        Assert.Contains("NegotiationPanel", Play.Do("show"));
+        UR.inQueue();
+        UR.inBase(false);
+        Assert.Equal(UR.SceneState.Base, UR.sState);
+        Assert.Contains("StartPanel", Play.Do("show"));
+        UR.sState = UR.SceneState.Session;
+        UR.inQueue();
+        UR.inNegotiation();
+        Assert.Equal(UR.SceneState.Session, UR.sState);
+        Assert.Equal("queueScene", SceneManager.GetActiveScene().name);
     }
 }

@@ -30,19 +30,24 @@ static class Play
     /// <summary>Runs the commands, then lets the game go on until what they printed holds the text.</summary>
     public static string DoUntil(string expected, params string[] commands)
     {
-        SynchronizationContext.SetSynchronizationContext(main);
-        TextWriter before = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
+        return Capture(output => {
             foreach (string c in commands)
             {
                 string shown = GameHost.Execute(c);
                 if (shown != null) output.WriteLine(shown);
             }
             if (expected != null) Until(() => output.ToString().Contains(expected));
-        }
+        });
+    }
+
+    /// <summary>What the game prints while the action runs.</summary>
+    public static string Capture(Action<StringWriter> action)
+    {
+        SynchronizationContext.SetSynchronizationContext(main);
+        TextWriter before = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try { action(output); }
         finally { Console.SetOut(before); }
         return output.ToString();
     }
