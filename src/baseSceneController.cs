@@ -44,6 +44,8 @@ public class baseSceneController : MonoBehaviour
     {
         UR.SH.changePhaseTurnSoud();
         UR.introScene = 4;
+        // Offline the player always begins, whatever an earlier online session gave.
+        UR.playerPriority = 0;
     }
 
     public void clickHttp()
