@@ -4,12 +4,7 @@ using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
 
-int port = 5080;
-if (args.Length > 0 && (!int.TryParse(args[0], out port) || port < 1 || port > 65535))
-{
-    Console.WriteLine("usage: GameServer [port]   (default 5080)");
-    return 1;
-}
+int port = args.Length > 0 ? int.Parse(args[0]) : 5080;
 
 var builder = WebApplication.CreateBuilder();
 builder.Logging.ClearProviders();
@@ -32,11 +27,6 @@ app.MapGet("/", () =>
 
 app.Map("/ws/{user}/{cards}/", async (HttpContext context, string user, string cards) =>
 {
-    if (!context.WebSockets.IsWebSocketRequest)
-    {
-        context.Response.StatusCode = 400;
-        return;
-    }
     var client = new Client { name = user, socket = await context.WebSockets.AcceptWebSocketAsync() };
     client.deck = parseDeck(cards);
     if (client.deck == null)
@@ -119,7 +109,6 @@ app.Map("/ws/{user}/{cards}/", async (HttpContext context, string user, string c
 app.Start();
 Console.WriteLine($"listening on http://127.0.0.1:{port} (WebSocket at ws://127.0.0.1:{port}/ws/{{user}}/{{cards}}/)");
 app.WaitForShutdown();
-return 0;
 
 // 120 characters: 40 three-digit ids, each 0..39 or 255 (empty slot). Returns the real cards, or null if malformed.
 static List<byte> parseDeck(string cards)
@@ -159,10 +148,6 @@ static async Task<byte[]> receive(WebSocket socket)
             return null;
         }
         ms.Write(buffer, 0, result.Count);
-        if (ms.Length > 1 << 20)
-        {
-            throw new InvalidDataException("message too big");
-        }
     } while (!result.EndOfMessage);
     return ms.ToArray();
 }

@@ -106,7 +106,7 @@ namespace Unity.WebRTC
         public void Close() { ReadyState = RTCDataChannelState.Closed; }
     }
 
-    public class RTCPeerConnection : IDisposable
+    public class RTCPeerConnection
     {
         internal const byte FrameOpen = 1, FrameData = 2;
 
@@ -281,7 +281,5 @@ namespace Unity.WebRTC
                 listener?.Stop();
             }
         }
-
-        public void Dispose() { Close(); }
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
 
         internal static int activeScene = -1;
         internal static int frameCount;
-        internal static float time, deltaTime;
+        internal static float time;
 
         public static bool QuitRequested { get; internal set; }
         public static IEnumerable<GameObject> Objects { get { return live(); } }
@@ -79,7 +79,6 @@ namespace UnityEngine
         public static void Frame(float dt)
         {
             frameCount++;
-            deltaTime = dt;
             time += dt;
             context.pump();
             foreach (MonoBehaviour mb in behaviours())

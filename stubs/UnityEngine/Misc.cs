@@ -57,7 +57,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return mousePos; } }
         public static Vector2 mouseScrollDelta { get { return scroll; } }
-        public static bool GetMouseButton(int button) { return button == 0 && held; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
     }

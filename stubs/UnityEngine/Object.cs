@@ -26,10 +26,6 @@ namespace UnityEngine
         {
             return (T)Engine.instantiate(original, null, null, false);
         }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Engine.instantiate(original, position, null, true);
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)Engine.instantiate(original, position, parent, true);
@@ -140,7 +136,6 @@ namespace UnityEngine
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
@@ -184,7 +179,7 @@ namespace UnityEngine
             }
         }
 
-        public Transform parent { get { return parent_; } set { SetParent(value); } }
+        public Transform parent { get { return parent_; } }
         public Transform root { get { return parent_ == null ? this : parent_.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
