@@ -386,13 +386,16 @@ public class wrtcHandler : MonoBehaviour
 
     }
     /// <summary>
-    /// Frame layout: 4-byte length (payload + 8), 4-byte action, 4-byte promiseId, then payload,
-    /// all in host byte order. A 20-byte payload gives a 32-byte frame with length field 28.
+    /// An action with no payload, under promise id 0.
     /// </summary>
     public void pushOutgoingMsg(uint action)
     {
         pushOutgoingMsg(action, 0, new Byte[0]);
     }
+    /// <summary>
+    /// Frame layout: 4-byte length (payload + 8), 4-byte action, 4-byte promiseId, then payload,
+    /// all in host byte order. A 20-byte payload gives a 32-byte frame with length field 28.
+    /// </summary>
     public void pushOutgoingMsg(uint action, uint promiseId, Byte[] rawBytes, int channelIndex = 0)
     {
         uint payloadSize = (uint)rawBytes.Length;

@@ -60,13 +60,12 @@ namespace UnityEngine.UI
 
     public class Image : Graphic { }
 
-    public class Slider : Selectable
+    /// <summary>What Slider and Scrollbar share: a value kept within 0 to 1, a change sent to the listeners.</summary>
+    public abstract class ValueSelectable<TEvent> : Selectable where TEvent : UnityEvent<float>, new()
     {
-        public class SliderEvent : UnityEvent<float> { }
-        public SliderEvent onValueChanged = new SliderEvent();
+        public TEvent onValueChanged = new TEvent();
         [SerializeField] float m_Value;
 
-        /// <summary>Kept within 0 to 1; a change is sent to the listeners.</summary>
         public float value
         {
             get { return m_Value; }
@@ -80,23 +79,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable
+    public class Slider : ValueSelectable<Slider.SliderEvent>
+    {
+        public class SliderEvent : UnityEvent<float> { }
+    }
+
+    public class Scrollbar : ValueSelectable<Scrollbar.ScrollEvent>
     {
         public class ScrollEvent : UnityEvent<float> { }
-        public ScrollEvent onValueChanged = new ScrollEvent();
-        [SerializeField] float m_Value;
-
-        public float value
-        {
-            get { return m_Value; }
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (v == m_Value) return;
-                m_Value = v;
-                onValueChanged.Invoke(v);
-            }
-        }
     }
 }
 
