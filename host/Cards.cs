@@ -48,11 +48,6 @@ static class Cards
         return card;
     }
 
-    static ParticleSystem particles(string name, Transform parent)
-    {
-        return Add<ParticleSystem>(name, parent);
-    }
-
     static CardHand hand(CardGeneral card, string description)
     {
         CardHand h = Add<CardHand>(card.name + " (hand)");
@@ -67,8 +62,8 @@ static class Cards
         h.cDescMesh = Text("Description", t, 0, -1.5f, description);
         h.cAtckMesh = Text("Attack", t, -1.6f, -2.4f);
         h.cHpMesh = Text("Health", t, 1.6f, -2.4f);
-        h.constantPart = particles("ConstantParticles", t);
-        h.movePart = particles("MoveParticles", t);
+        h.constantPart = Add<ParticleSystem>("ConstantParticles", t);
+        h.movePart = Add<ParticleSystem>("MoveParticles", t);
         return h;
     }
 
@@ -92,15 +87,15 @@ static class Cards
         f.cCostMesh = Text("Cost", t, -1.6f, 2.2f);
         f.cAtckMesh = Text("Attack", t, -1.6f, -2.2f);
         f.cHpMesh = Text("Health", t, 1.6f, -2.2f);
-        f.summonPart = particles("SummonParticles", t);
-        f.summonTrail = particles("SummonTrail", t);
-        f.highlightPart1 = particles("HighlightParticles1", t);
-        f.highlightPart2 = particles("HighlightParticles2", t);
-        f.impactPart1 = particles("ImpactParticles1", t);
-        f.impactPart2 = particles("ImpactParticles2", t);
-        f.impactPart3 = particles("ImpactParticles3", t);
-        f.deathPart1 = particles("DeathParticles1", t);
-        f.deathPart2 = particles("DeathParticles2", t);
+        f.summonPart = Add<ParticleSystem>("SummonParticles", t);
+        f.summonTrail = Add<ParticleSystem>("SummonTrail", t);
+        f.highlightPart1 = Add<ParticleSystem>("HighlightParticles1", t);
+        f.highlightPart2 = Add<ParticleSystem>("HighlightParticles2", t);
+        f.impactPart1 = Add<ParticleSystem>("ImpactParticles1", t);
+        f.impactPart2 = Add<ParticleSystem>("ImpactParticles2", t);
+        f.impactPart3 = Add<ParticleSystem>("ImpactParticles3", t);
+        f.deathPart1 = Add<ParticleSystem>("DeathParticles1", t);
+        f.deathPart2 = Add<ParticleSystem>("DeathParticles2", t);
         f.aegisSprite = Sprite("AegisIcon", t, 1.6f, 2.2f, "aegis").gameObject;
         f.shieldSprite = Sprite("TauntIcon", t, 0, 2.2f, "taunt").gameObject;
         f.intangibleSprite = Sprite("IntangibleIcon", t, -1.6f, 0, "intangible").gameObject;

@@ -129,14 +129,7 @@ public static class GameHost
     {
         return Engine.Objects.Where(g => g.activeInHierarchy && g.GetComponent<T>() != null)
             .FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase)
-                || g.GetComponentsInChildrenText().Any(t => string.Equals(t, name, StringComparison.OrdinalIgnoreCase)));
-    }
-
-    static string[] GetComponentsInChildrenText(this GameObject g)
-    {
-        TMP_Text own = g.GetComponent<TMP_Text>();
-        TMP_Text child = g.GetComponentInChildren<TMP_Text>();
-        return new[] { own?.text, child?.text }.Where(t => t != null).ToArray();
+                || string.Equals(g.GetComponentInChildren<TMP_Text>()?.text, name, StringComparison.OrdinalIgnoreCase));
     }
 
     static string press(string name)
