@@ -99,6 +99,13 @@ public static class GameHost
         }
     }
 
+    /// <summary>Runs a UI listener as the event system does: its exception is printed and the command goes on.</summary>
+    static void dispatch(Action handler)
+    {
+        try { handler(); }
+        catch (Exception e) { UnityEngine.Debug.LogException(e); }
+    }
+
     static float number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
     static void moveMouse(float x, float y)
@@ -140,12 +147,12 @@ public static class GameHost
         if (b != null)
         {
             if (!b.interactable) return name + " can't be pressed now";
-            b.OnPointerClick(new PointerEventData());
+            dispatch(() => b.OnPointerClick(new PointerEventData()));
         }
         else
         {
-            foreach (IPointerDownHandler h in g.GetComponents<IPointerDownHandler>()) h.OnPointerDown(new PointerEventData());
-            foreach (IPointerUpHandler h in g.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData());
+            foreach (IPointerDownHandler h in g.GetComponents<IPointerDownHandler>()) dispatch(() => h.OnPointerDown(new PointerEventData()));
+            foreach (IPointerUpHandler h in g.GetComponents<IPointerUpHandler>()) dispatch(() => h.OnPointerUp(new PointerEventData()));
         }
         Frame();
         return null;
@@ -163,8 +170,8 @@ public static class GameHost
     {
         GameObject g = element<Slider>(name) ?? element<Scrollbar>(name);
         if (g == null) return "no slider called " + name;
-        if (g.GetComponent<Slider>() != null) g.GetComponent<Slider>().value = value;
-        else g.GetComponent<Scrollbar>().value = value;
+        if (g.GetComponent<Slider>() != null) dispatch(() => g.GetComponent<Slider>().value = value);
+        else dispatch(() => g.GetComponent<Scrollbar>().value = value);
         Frame();
         return null;
     }

@@ -310,6 +310,19 @@ public class GameTests
     }
 
     [Fact]
+    public void AButtonListenerThatThrowsIsPrintedAndTheGameGoesOnWhileAMalformedCommandGetsTheUsage()
+    {
+        startOffline(20);
+        string shown = Play.Do(Enumerable.Repeat(new[] { "press CallCheat", "wait 0.8" }, 10).SelectMany(c => c).ToArray());
+        Assert.Contains("IndexOutOfRangeException", shown);
+        Assert.DoesNotContain("usage:", shown);
+        Play.Do("wait 2");
+        Assert.Contains("\"YOU LOSE\"", Play.Do("show"));
+        Assert.StartsWith("usage:", Play.Do("click 1"));
+        Assert.StartsWith("usage:", Play.Do("wait x"));
+    }
+
+    [Fact]
     public void BoardStatePacksAndUnpacksAndAMalformedStateIsRefused()
     {
         gameController g = startOffline(0, 1, 2, 3, 4);
