@@ -37,6 +37,9 @@ public class cheatController : MonoBehaviour
 
     private Coroutine cheatDetectTimer = null;
 
+    // Set while a cheat's 3-second cooldown runs.
+    private bool drawCooling, hpCooling, manaCooling;
+
     [SerializeField]
     private int playerMarks = 0;
     [SerializeField]
@@ -58,6 +61,7 @@ public class cheatController : MonoBehaviour
         {
             UR.SH.changePhaseTurnSoud();
             btnDraw.interactable = false;
+            drawCooling = true;
             // drawnCard indexes playerDeck and is raised after each draw, so cheat draws consume
             // the deck in order.
             gController.drawCard(UR.CH.playerDeck[gController.drawnCard], true);
@@ -73,6 +77,7 @@ public class cheatController : MonoBehaviour
         {
             UR.SH.changePhaseTurnSoud();
             btnHP.interactable = false;
+            hpCooling = true;
             gController.modifyLife(true, hpGain);
             UR.WrH.pushOutgoingMsg(7u, 0u, new byte[1],0);
             StartCoroutine(cooldownHP());
@@ -85,6 +90,7 @@ public class cheatController : MonoBehaviour
         {
             UR.SH.changePhaseTurnSoud();
             btnMana.interactable = false;
+            manaCooling = true;
             // spendMana with a negative amount adds mana.
             gController.spendMana(true, -manaGain);
             UR.WrH.pushOutgoingMsg(8u, 0u, new byte[1],0);
@@ -95,6 +101,7 @@ public class cheatController : MonoBehaviour
     IEnumerator cooldownDraw()
     {
         yield return new WaitForSeconds(3f);
+        drawCooling = false;
         btnDraw.interactable = true;
 
     }
@@ -102,6 +109,7 @@ public class cheatController : MonoBehaviour
     IEnumerator cooldownHP()
     {
         yield return new WaitForSeconds(3f);
+        hpCooling = false;
         btnHP.interactable = true;
 
     }
@@ -109,6 +117,7 @@ public class cheatController : MonoBehaviour
     IEnumerator cooldownMana()
     {
         yield return new WaitForSeconds(3f);
+        manaCooling = false;
         btnMana.interactable = true;
 
     }
@@ -244,8 +253,8 @@ public class cheatController : MonoBehaviour
     }
 
     /// <summary>
-    /// Button states are set again each frame from the limits, so a cheat's button can come back
-    /// during its 3-second cooldown.
+    /// Button states are set again each frame from the limits; a cheat's button stays off during
+    /// its 3-second cooldown.
     /// </summary>
     private void Update()
     {
@@ -255,7 +264,7 @@ public class cheatController : MonoBehaviour
         }
         else
         {
-            btnDraw.interactable = true;
+            btnDraw.interactable = !drawCooling;
         }
 
 
@@ -265,7 +274,7 @@ public class cheatController : MonoBehaviour
         }
         else
         {
-            btnHP.interactable = true;
+            btnHP.interactable = !hpCooling;
         }
 
         if (gController.manaPlayer >= gController.maxManaPlayer)
@@ -274,7 +283,7 @@ public class cheatController : MonoBehaviour
         }
         else
         {
-            btnMana.interactable = true;
+            btnMana.interactable = !manaCooling;
         }
     }
 

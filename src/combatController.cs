@@ -162,12 +162,22 @@ public class combatController : MonoBehaviour
             attacker.canAttack_turn = true;
             attacker.restoreLayers();
             this.attackQueue.Dequeue(); 
+            // If more, continue
+            if (this.attackQueue.Count > 0)
+            {
+                this.executeAttackPair();
+            }
             yield break;
         }
 
         if (!attacker.combatAlive)
         {
             this.attackQueue.Dequeue(); 
+            // If more, continue
+            if (this.attackQueue.Count > 0)
+            {
+                this.executeAttackPair();
+            }
             yield break;
         }
 
@@ -199,6 +209,11 @@ public class combatController : MonoBehaviour
                 attacker.canAttack_turn = true;
                 attacker.restoreLayers();
                 this.attackQueue.Dequeue(); 
+                // If more, continue
+                if (this.attackQueue.Count > 0)
+                {
+                    this.executeAttackPair();
+                }
                 yield break;
             }
         }
@@ -371,6 +386,11 @@ public class combatController : MonoBehaviour
         if (!attacker.combatAlive)
         {
             this.attackQueue.Dequeue(); 
+            // If more, continue
+            if (this.attackQueue.Count > 0)
+            {
+                this.executeAttackPair();
+            }
             yield break;
         }
 

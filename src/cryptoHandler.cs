@@ -76,8 +76,7 @@ public class cryptoHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// A list is cleared only when it is sent with cards; an empty section leaves the local list as
-    /// it is.
+    /// Each list is replaced by its section; an empty section empties the local list.
     /// </summary>
     public void deserializeState(byte[] info) {
         if(!isValidState(info)) {
@@ -98,9 +97,7 @@ public class cryptoHandler : MonoBehaviour
 
         //Hand Pl
         int count = 4;
-        if(info[count] != 0xFF) {
-            gController.getHandList(true).Clear();
-        }
+        gController.getHandList(true).Clear();
         while(info[count] != 0xFF) {
             gController.getHandList(true).AddLast(
                 UR.CH.cards[info[count]].GetComponent<CardGeneral>().cHandRef.gameObject
@@ -109,9 +106,7 @@ public class cryptoHandler : MonoBehaviour
         }
         count++;
         //Hand En
-        if(info[count] != 0xFF) {
-            gController.getHandList(false).Clear();
-        }
+        gController.getHandList(false).Clear();
         while(info[count] != 0xFF) {
             gController.getHandList(false).AddLast(
                 UR.CH.cards[info[count]].GetComponent<CardGeneral>().cHandRef.gameObject
@@ -120,9 +115,7 @@ public class cryptoHandler : MonoBehaviour
         }
         count++;
         //Field Pl
-        if(info[count] != 0xFF) {
-            gController.getFieldList(true).Clear();
-        }
+        gController.getFieldList(true).Clear();
         while(info[count] != 0xFF) {
             gController.getFieldList(true).AddLast(
                 UR.CH.cards[info[count]].GetComponent<CardGeneral>().cFieldRef.gameObject
@@ -131,9 +124,7 @@ public class cryptoHandler : MonoBehaviour
         }
         count++;
         //Field En
-        if(info[count] != 0xFF) {
-            gController.getFieldList(false).Clear();
-        }
+        gController.getFieldList(false).Clear();
         while(info[count] != 0xFF) {
             gController.getFieldList(false).AddLast(
                 UR.CH.cards[info[count]].GetComponent<CardGeneral>().cFieldRef.gameObject
@@ -171,7 +162,8 @@ public class cryptoHandler : MonoBehaviour
 
     void Awake()
     {
-        hdb_key_other = new byte[80];
+        // A key slot for every turn below 80, at the turn plus 35 (see getHDB_key).
+        hdb_key_other = new byte[80 + 35];
         hdb = new byte[80];
 
         sha256_player = SHA256.Create();

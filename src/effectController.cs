@@ -128,12 +128,12 @@ public class effectController : MonoBehaviour {
                 // overriding any offline pick. The card-id checks below make some cards fizzle
                 // instead of resolving.
                 if (gController.tController.playerTurn == false) {
-                    if(nearestTeam_Enemy == false && nearestPos == 0 && gController.getFieldList(false).Count <= 1 && cGen.cId != 18) {
+                    if(nearestTeam_Enemy == false && nearestPos_Enemy == 0 && gController.getFieldList(false).Count <= 1 && cGen.cId != 18) {
                         return;
                     }
                     definiteTarget = nearestPos_Enemy == 255 ? (nearestTeam_Enemy ? gController.facePos_Player : gController.facePos_Enemy).gameObject
                         : gController.findInList(gController.getFieldList(nearestTeam_Enemy), nearestPos_Enemy);
-                    if(cGen.cId == 14 && nearestPos == 0 && gController.getFieldList(true).Count == 0) {
+                    if(cGen.cId == 14 && nearestPos_Enemy == 0 && gController.getFieldList(true).Count == 0) {
                         return;
                     }else if(cGen.cId == 11) {
                         int targetCid = definiteTarget.GetComponent<CardField>().cGenRef.cId;
@@ -299,12 +299,13 @@ public class effectController : MonoBehaviour {
                 break;
             case effectActivation.CardTarget.NearestCreature:
                 if (gController.offlineTest && cGen.cPlayer == false) {
-                    definiteTarget = selectDefaultOfflineTarget(effect_params);
+                    definiteTarget = selectDefaultOfflineTarget(effect_params, cGen.GetComponent<customTargetting>()?.customTargetIds);
                 }
                 if (gController.tController.playerTurn == false) {
                     definiteTarget = gController.findInList(gController.getFieldList(nearestTeam_Enemy), nearestPos_Enemy);
                 }
-                // Unlike alterHP, there is no null check on definiteTarget here.
+                // As in alterHP, no target means the effect fizzles.
+                if (definiteTarget == null) break;
                 definiteTarget.GetComponent<combatEffects>().aegis = true;
                 break;
             case effectActivation.CardTarget.All:
@@ -331,11 +332,13 @@ public class effectController : MonoBehaviour {
     private void activateDestroyMinion(effectActivation effect_params, CardGeneral cGen) {
         if (effect_params.cardTarget == effectActivation.CardTarget.NearestCreature) {
             if (gController.offlineTest && cGen.cPlayer == false) {
-                definiteTarget = selectDefaultOfflineTarget(effect_params);
+                definiteTarget = selectDefaultOfflineTarget(effect_params, cGen.GetComponent<customTargetting>()?.customTargetIds);
             }
             if (gController.tController.playerTurn == false) {
                 definiteTarget = gController.findInList(gController.getFieldList(nearestTeam_Enemy), nearestPos_Enemy);
             }
+            // No target means the effect fizzles.
+            if (definiteTarget == null) return;
             CardField cF = definiteTarget.GetComponent<CardField>();
 
             // Removing the card from the field list before destroying it stops field events in the
@@ -366,7 +369,8 @@ public class effectController : MonoBehaviour {
 
     private void activateTransmutedHorror(CardField cF) {
         LinkedList<GameObject> hand = gController.getHandList(cF.PlayerCard);
-        // Takes the first card in hand; an empty hand makes First null here.
+        // Takes the first card in hand; with an empty hand there is nothing to discard.
+        if (hand.Count == 0) return;
         GameObject firstCard = hand.First.Value;
         if (cF.PlayerCard == true) {
             // For the player, only non-spell cards (or cards without effects) are kept in the
@@ -518,7 +522,8 @@ public class effectController : MonoBehaviour {
 
     public void checkEffect(bool player ,effectActivation.Activation act) {
 
-        LinkedList<GameObject> fList = gController.getFieldList(player);
+        // A copy, so effects that kill or remove cards of this field do not break the walk.
+        LinkedList<GameObject> fList = new LinkedList<GameObject>(gController.getFieldList(player));
         if (fList.Count == 0) { return; }
 
         LinkedListNode<GameObject> node = fList.First;
@@ -526,8 +531,6 @@ public class effectController : MonoBehaviour {
 
         activateCardEffect(act, node.Value.GetComponent<CardField>().cGenRef, node.Value.GetComponent<CardField>());
 
-        // The loop indexes against the live Count; effects that add to or remove from this field
-        // list during iteration change how many nodes are walked.
         for (int i = 1; i < fList.Count; i++) {
             node = node.Next;
 

@@ -407,7 +407,7 @@ public class gameController : MonoBehaviour {
         CardField cF = null;
 
         //Spend Money
-        if(costClain == 255) spendMana(false, costClain);
+        if(costClain == 255) spendMana(false, cGen.cCost);
         else spendMana(false, costClain);
 
         //If the tag doesn't exist OR is set to false, instantiate this card's

@@ -32,10 +32,13 @@ public class httpHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// A request that fails is logged with its error; the request is disposed either way.
+    /// A request that fails is logged with its error; the request is disposed either way, its
+    /// shared upload body is not.
     /// </summary>
     IEnumerator httpTest() {
         UnityWebRequest www = new UnityWebRequest(UR.httpURL, "GET", new DownloadHandlerBuffer(), dummyData);
+        // The shared upload body outlives the request, so disposing it is left out.
+        www.disposeUploadHandlerOnDispose = false;
         yield return www.SendWebRequest();
         if(www.error == null) {
             UR.debug("Connection Test:");

@@ -171,8 +171,8 @@ public class selectionController : MonoBehaviour
         // leaving 32.
         maxCameraScroll = (float)(spaceSelect.y * (System.Math.Ceiling((double)preSelCardsList.Count / MAX_COLS) - System.Math.Floor(1080 / (spaceSelect.y * (cardReps * MAX_COLS)))));
 
-        // When every row fits, the scrollbar is hidden, and the scroll value later added to
-        // positions stays multiplied by a non-positive range.
+        // When every row fits, the scrollbar is hidden and the mouse wheel leaves it alone (see
+        // Update).
         if (maxCameraScroll > 0)
         {
             scroll.onValueChanged.AddListener((val) => camScroll(val));
@@ -469,7 +469,7 @@ public class selectionController : MonoBehaviour
 
     private void Update()
     {
-        if (Input.mouseScrollDelta.y != 0)
+        if (Input.mouseScrollDelta.y != 0 && maxCameraScroll > 0)
         {
             // Each wheel step moves the scrollbar by 2.5% of its range, kept within 0..1.
             scroll.value = Mathf.Clamp(scroll.value - Input.mouseScrollDelta.y * 0.025f, 0f, 1f);

@@ -83,7 +83,11 @@ public class wrtcHandler : MonoBehaviour
     }
     private void OnDestroy()
     {
-        disconnectWebRTC();
+        // A duplicate that removed itself in Awake has nothing to close.
+        if (channelRecievers != null)
+        {
+            disconnectWebRTC(false);
+        }
     }
 
     [Header("WebRTC Config")]
@@ -211,8 +215,8 @@ public class wrtcHandler : MonoBehaviour
                 {
                     UR.BSC.lostConnection();
                 }
-                // Builds a fresh peer at once; the old peer is not closed on this path.
-                configurePeer();
+                // Closes the old peer and its channels, then builds a fresh peer at once.
+                disconnectWebRTC();
             }
             else if (change == RTCIceConnectionState.Connected)
             {
@@ -224,7 +228,10 @@ public class wrtcHandler : MonoBehaviour
         createChannels();
     }
 
-    public void disconnectWebRTC()
+    /// <summary>
+    /// Closes the channels and the peer; a new peer is built unless reconfigure is false.
+    /// </summary>
+    public void disconnectWebRTC(bool reconfigure = true)
     {
         UR.debug("WebRTC: Disconecting");
 
@@ -245,8 +252,12 @@ public class wrtcHandler : MonoBehaviour
         if (peer != null)
         {
             peer.Close();
+            peer.Dispose();
         }
-        configurePeer();
+        if (reconfigure)
+        {
+            configurePeer();
+        }
     }
 
     void createChannels()

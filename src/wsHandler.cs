@@ -50,8 +50,11 @@ public class wsHandler : MonoBehaviour
     {
         // Only the output side is closed; the receive loop in wsConnect ends when the server's
         // close frame arrives.
-        if (socket.State == WebSocketState.Open || socket.State == WebSocketState.Connecting)
+        if (socket.State == WebSocketState.Open)
             await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+        // A socket still connecting cannot send a close, so its connect is aborted instead.
+        else if (socket.State == WebSocketState.Connecting)
+            socket.Abort();
     }
 
     /// <summary>
@@ -96,7 +99,7 @@ public class wsHandler : MonoBehaviour
 
             } while (socket.CloseStatus == null);
         }
-        catch (WebSocketException e)
+        catch (Exception e)
         {
             UR.debugError("WS exception: Something went wrong, connection interrupted");
             UnityEngine.Debug.LogError(e);

@@ -138,6 +138,38 @@ public class GameTests
     }
 
     [Fact]
+    public void QueuedAttacksGoOnAfterOneAheadOfThemIsRefusedOrFindsItsTargetDead()
+    {
+        gameController g = startOffline(0, 0, 0);
+        next(1);
+        play(0);
+        play(0);
+        next(3);
+        play(0);
+        enemyPlays(0);
+        enemyPlays(1);
+        next(1);
+        // The second attack is refused while the crab taunts; the third still runs.
+        Play.Do("drag -10 -6 -10 6", "drag -5 -6 -5 6", "drag 0 -6 -10 6", "wait 3");
+        Assert.Equal(new[] { 1, 1 }, field(g, false).Select(c => c.cHp));
+        next(3);
+        // The second attack finds the crab dead; the third still kills the boy.
+        Play.Do("drag -10 -6 -10 6", "drag -5 -6 -10 6", "drag 0 -6 -5 6", "wait 3");
+        Assert.Empty(g.getFieldList(false));
+    }
+
+    [Fact]
+    public void ADestroyWithNoTargetAndADiscardFromAnEmptyHandFizzle()
+    {
+        gameController g = startOffline(26, 34);
+        next(10);
+        Assert.DoesNotContain("Exception", play(0));
+        next(3);
+        Assert.DoesNotContain("Exception", play(0));
+        Assert.Equal(new[] { 34 }, ids(g.getFieldList(true)));
+    }
+
+    [Fact]
     public void ResourceDrawAndScrapEffectsChangeLifeCoinsScrapTheHandAndAConstruct()
     {
         gameController g = startOffline(36, 1, 10, 19, 255, 21);
@@ -323,6 +355,15 @@ public class GameTests
     }
 
     [Fact]
+    public void ACheatButtonStaysOffForItsThreeSecondCooldown()
+    {
+        startOffline(0, 0, 0, 0, 0, 0, 0);
+        play(0);
+        Assert.Contains("CheatDraw [button, can't be pressed]", Play.Do("press CheatDraw", "wait 1", "show"));
+        Assert.Contains("CheatDraw [button]", Play.Do("wait 2.5", "show"));
+    }
+
+    [Fact]
     public void BoardStatePacksAndUnpacksAndAMalformedStateIsRefused()
     {
         gameController g = startOffline(0, 1, 2, 3, 4);
@@ -342,6 +383,10 @@ public class GameTests
         System.Console.SetOut(before);
         Assert.Equal(2, log.ToString().Split("Received state is malformed").Length - 1);
         Assert.Equal(state, UR.CrH.serializeState());
+        // A list sent empty empties the local one.
+        byte[] empty = new byte[] { 20, 20, 0, 1, 255, 255, 255, 255 };
+        UR.CrH.deserializeState(empty);
+        Assert.Equal(empty, UR.CrH.serializeState());
     }
 
     [Fact]

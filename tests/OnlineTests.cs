@@ -14,6 +14,7 @@ public class OnlineTests
         {
             Play.Scene("queueScene");
             Assert.Contains("Game server stand-in: 0 player(s) waiting", Play.DoUntil("waiting", "press Test connection"));
+            Assert.Contains("Game server stand-in: 0 player(s) waiting", Play.DoUntil("waiting", "press Test connection"));
         }
         Assert.Contains("Connection Failed, Server Error:", Play.DoUntil("Server Error", "press Test connection"));
     }

@@ -106,7 +106,7 @@ namespace Unity.WebRTC
         public void Close() { ReadyState = RTCDataChannelState.Closed; }
     }
 
-    public class RTCPeerConnection
+    public class RTCPeerConnection : IDisposable
     {
         internal const byte FrameOpen = 1, FrameData = 2;
 
@@ -281,5 +281,8 @@ namespace Unity.WebRTC
                 listener?.Stop();
             }
         }
+
+        /// <summary>Releases what Close has not already released: here, nothing more.</summary>
+        public void Dispose() { Close(); }
     }
 }

@@ -13,9 +13,11 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UploadHandler
+    public class UploadHandler : IDisposable
     {
         internal byte[] data;
+        internal bool disposed;
+        public void Dispose() { disposed = true; }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -37,12 +39,15 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; }
         /// <summary>Null when the request succeeded.</summary>
         public string error { get; private set; }
+        /// <summary>On by default: disposing the request disposes its upload handler too.</summary>
+        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url;
             this.method = method;
             this.downloadHandler = downloadHandler;
+            if (uploadHandler != null && uploadHandler.disposed) throw new ObjectDisposedException(nameof(UploadHandler));
             this.uploadHandler = uploadHandler;
         }
 
@@ -69,6 +74,9 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
+        }
     }
 }
