@@ -32,6 +32,7 @@ public class CardHand : MonoBehaviour
     public float heightLine;
     private bool summon = false;
     private Vector2 startScale, selectScale, selectScale2;
+    private Color startCostColor;
     private bool changedCost = false;
     public int actualCost;
     [HideInInspector]
@@ -51,6 +52,7 @@ public class CardHand : MonoBehaviour
         startScale = transform.localScale;
         selectScale = startScale*(SCALE_TRANSFORM);
         selectScale2 = startScale*(SCALE_TRANSFORM_2);
+        startCostColor = cCostMesh.color;
     }
 
     private void Start()
@@ -70,6 +72,8 @@ public class CardHand : MonoBehaviour
         // Green marks a discount only; a raised cost keeps its original colour.
         if(newCost < cGenRef.cCost) {
             cCostMesh.color = Color.green;
+        } else {
+            cCostMesh.color = startCostColor;
         }
         changedCost = true;
     }
