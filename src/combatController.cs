@@ -63,6 +63,19 @@ public class combatController : MonoBehaviour
     }
 
     /// <summary>
+    /// Frees the head of the queue and starts the next attack, if any.
+    /// </summary>
+    private void endAttackPair()
+    {
+        this.attackQueue.Dequeue();
+        // If more, continue
+        if (this.attackQueue.Count > 0)
+        {
+            this.executeAttackPair();
+        }
+    }
+
+    /// <summary>
     /// Attack card to card
     /// </summary>
     public void playerAttackCard(CardField attacker, CardField target)
@@ -161,23 +174,13 @@ public class combatController : MonoBehaviour
             // The attack never happened, so the attacker may try again this turn.
             attacker.canAttack_turn = true;
             attacker.restoreLayers();
-            this.attackQueue.Dequeue(); 
-            // If more, continue
-            if (this.attackQueue.Count > 0)
-            {
-                this.executeAttackPair();
-            }
+            this.endAttackPair();
             yield break;
         }
 
         if (!attacker.combatAlive)
         {
-            this.attackQueue.Dequeue(); 
-            // If more, continue
-            if (this.attackQueue.Count > 0)
-            {
-                this.executeAttackPair();
-            }
+            this.endAttackPair();
             yield break;
         }
 
@@ -208,12 +211,7 @@ public class combatController : MonoBehaviour
                 // The refused attack does not use up the card's attack for this turn.
                 attacker.canAttack_turn = true;
                 attacker.restoreLayers();
-                this.attackQueue.Dequeue(); 
-                // If more, continue
-                if (this.attackQueue.Count > 0)
-                {
-                    this.executeAttackPair();
-                }
+                this.endAttackPair();
                 yield break;
             }
         }
@@ -372,12 +370,7 @@ public class combatController : MonoBehaviour
 
         // Dequeued only at the very end. Entries that arrive during the animation wait behind this
         // one.
-        this.attackQueue.Dequeue(); 
-        // If more, continue
-        if (this.attackQueue.Count > 0)
-        {
-            this.executeAttackPair();
-        }
+        this.endAttackPair();
     }
 
     private IEnumerator face(CardField attacker, bool player)
@@ -385,12 +378,7 @@ public class combatController : MonoBehaviour
         // If attacker already dead
         if (!attacker.combatAlive)
         {
-            this.attackQueue.Dequeue(); 
-            // If more, continue
-            if (this.attackQueue.Count > 0)
-            {
-                this.executeAttackPair();
-            }
+            this.endAttackPair();
             yield break;
         }
 
@@ -489,12 +477,7 @@ public class combatController : MonoBehaviour
         }
 
         // As in clash, freeing the head of the queue lets the next attack run.
-        this.attackQueue.Dequeue(); 
-        // If more, continue
-        if (this.attackQueue.Count > 0)
-        {
-            this.executeAttackPair();
-        }
+        this.endAttackPair();
     }
 
     private void initAttack()
