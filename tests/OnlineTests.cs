@@ -35,7 +35,7 @@ public class OnlineTests
             using (Proc opponent = Online.Pair(port))
             {
                 Assert.Contains("paired bob0000 with alice", server.Output);
-                Assert.Contains("TurnTracker \"ENEMY TURN\"", opponent.Output);
+                opponent.WaitFor("TurnTracker \"ENEMY TURN\"");
                 Assert.Contains("TurnTracker \"PLAYER TURN\"", Play.Do("show"));
             }
         }
