@@ -63,19 +63,6 @@ public class combatController : MonoBehaviour
     }
 
     /// <summary>
-    /// Frees the head of the queue and starts the next attack, if any.
-    /// </summary>
-    private void endAttackPair()
-    {
-        this.attackQueue.Dequeue();
-        // If more, continue
-        if (this.attackQueue.Count > 0)
-        {
-            this.executeAttackPair();
-        }
-    }
-
-    /// <summary>
     /// Attack card to card
     /// </summary>
     public void playerAttackCard(CardField attacker, CardField target)
@@ -174,13 +161,23 @@ public class combatController : MonoBehaviour
             // The attack never happened, so the attacker may try again this turn.
             attacker.canAttack_turn = true;
             attacker.restoreLayers();
-            this.endAttackPair();
+            this.attackQueue.Dequeue(); 
+            // If more, continue
+            if (this.attackQueue.Count > 0)
+            {
+                this.executeAttackPair();
+            }
             yield break;
         }
 
         if (!attacker.combatAlive)
         {
-            this.endAttackPair();
+            this.attackQueue.Dequeue(); 
+            // If more, continue
+            if (this.attackQueue.Count > 0)
+            {
+                this.executeAttackPair();
+            }
             yield break;
         }
 
@@ -211,7 +208,12 @@ public class combatController : MonoBehaviour
                 // The refused attack does not use up the card's attack for this turn.
                 attacker.canAttack_turn = true;
                 attacker.restoreLayers();
-                this.endAttackPair();
+                this.attackQueue.Dequeue(); 
+                // If more, continue
+                if (this.attackQueue.Count > 0)
+                {
+                    this.executeAttackPair();
+                }
                 yield break;
             }
         }
@@ -370,7 +372,12 @@ public class combatController : MonoBehaviour
 
         // Dequeued only at the very end. Entries that arrive during the animation wait behind this
         // one.
-        this.endAttackPair();
+        this.attackQueue.Dequeue(); 
+        // If more, continue
+        if (this.attackQueue.Count > 0)
+        {
+            this.executeAttackPair();
+        }
     }
 
     private IEnumerator face(CardField attacker, bool player)
@@ -378,7 +385,12 @@ public class combatController : MonoBehaviour
         // If attacker already dead
         if (!attacker.combatAlive)
         {
-            this.endAttackPair();
+            this.attackQueue.Dequeue(); 
+            // If more, continue
+            if (this.attackQueue.Count > 0)
+            {
+                this.executeAttackPair();
+            }
             yield break;
         }
 
@@ -477,7 +489,12 @@ public class combatController : MonoBehaviour
         }
 
         // As in clash, freeing the head of the queue lets the next attack run.
-        this.endAttackPair();
+        this.attackQueue.Dequeue(); 
+        // If more, continue
+        if (this.attackQueue.Count > 0)
+        {
+            this.executeAttackPair();
+        }
     }
 
     private void initAttack()
