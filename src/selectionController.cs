@@ -105,6 +105,8 @@ public class selectionController : MonoBehaviour
     public Transform placeMark;
     private Vector3 spaceSelect = new Vector3(5.5f, 8, 0);
     public int selectedNum;
+    // Picks still moving to their place, with no name entry yet.
+    private int movingPicks = 0;
     private float maxCameraScroll;
     public string filter = "";
 
@@ -333,7 +335,7 @@ public class selectionController : MonoBehaviour
                 node.Value.transform.position = Camera.main.WorldToScreenPoint(getProperSelPos(j));
             }
         }
-        selectedNum = selNamesList.Count;
+        selectedNum = selNamesList.Count + movingPicks;
     }
 
     /// <summary>
@@ -355,6 +357,7 @@ public class selectionController : MonoBehaviour
             float timer = selectedCard.GetComponent<CardHand>().selectMoveTowards(target);
             StartCoroutine(endSelectCard(selectedCard, target, timer));
             selectedNum++;
+            movingPicks++;
 
         }
     }
@@ -372,6 +375,9 @@ public class selectionController : MonoBehaviour
         GameObject selNameObj = Instantiate(selectedNamePrefab, canvasTarger, Quaternion.identity, canvas.transform);
         selNameObj.GetComponent<CardSelect>().initS(selectedCard, GetComponent<selectionController>());
         selNamesList.AddLast(selNameObj);
+        movingPicks--;
+        // Entries returned while this card moved leave gaps that are closed now.
+        orderSelected();
 
         selectedCard.SetActive(false);
 

@@ -38,6 +38,11 @@ public class wsHandler : MonoBehaviour
         UR.user = userInput;
         UR.debug("Requesting session from server");
         UR.debug("Username: " + userInput);
+        // A socket left from an earlier session is closed before the new one takes its place.
+        if (socket != null)
+        {
+            _ = wsClose();
+        }
         wsConnect(userInput);
     }
 
@@ -65,7 +70,8 @@ public class wsHandler : MonoBehaviour
         UR.debug("WS: Atempting Login");
         try
         {
-            socket = new ClientWebSocket();
+            // The loop keeps its own socket, so a later session's socket is never read here.
+            ClientWebSocket socket = this.socket = new ClientWebSocket();
             await socket.ConnectAsync( new Uri(UR.wsURL + "/ws/" + usrName + "/" + UR.CH.getCardString() + "/"), CancellationToken.None);
 
             ArraySegment<byte> buffer = new ArraySegment<byte>(new Byte[2048]);

@@ -342,12 +342,11 @@ public class GameTests
     }
 
     [Fact]
-    public void AButtonListenerThatThrowsIsPrintedAndTheGameGoesOnWhileAMalformedCommandGetsTheUsage()
+    public void TenFalseCallsEndTheGameWithoutATenthMarkWhileAMalformedCommandGetsTheUsage()
     {
         startOffline(20);
         string shown = Play.Do(Enumerable.Repeat(new[] { "press CallCheat", "wait 0.8" }, 10).SelectMany(c => c).ToArray());
-        Assert.Contains("IndexOutOfRangeException", shown);
-        Assert.DoesNotContain("usage:", shown);
+        Assert.DoesNotContain("Exception", shown);
         Play.Do("wait 2");
         Assert.Contains("\"YOU LOSE\"", Play.Do("show"));
         Assert.StartsWith("usage:", Play.Do("click 1"));
