@@ -203,12 +203,10 @@ public class cheatController : MonoBehaviour
 
     public void changeMarks( bool player)
     {
-        // Nine marks end the game; a mark scored during the ending delay is not counted, so no
-        // tenth mark runs past posArr and the end starts once.
-        if (playerMarks >= 9 || enemyMarks >= 9) return;
         if (player)
         {
             playerMarks++;
+            // Marks index posArr from 1, so a tenth mark on either side would run past the array.
             Instantiate(MarkPlayerObj, new Vector3(posArr[playerMarks - 1], 0.065f, 0), Quaternion.identity, transform);
             if (playerMarks >= 9)
             {

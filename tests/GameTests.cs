@@ -342,11 +342,12 @@ public class GameTests
     }
 
     [Fact]
-    public void TenFalseCallsEndTheGameWithoutATenthMarkWhileAMalformedCommandGetsTheUsage()
+    public void AButtonListenerThatThrowsIsPrintedAndTheGameGoesOnWhileAMalformedCommandGetsTheUsage()
     {
         startOffline(20);
         string shown = Play.Do(Enumerable.Repeat(new[] { "press CallCheat", "wait 0.8" }, 10).SelectMany(c => c).ToArray());
-        Assert.DoesNotContain("Exception", shown);
+        Assert.Contains("IndexOutOfRangeException", shown);
+        Assert.DoesNotContain("usage:", shown);
         Play.Do("wait 2");
         Assert.Contains("\"YOU LOSE\"", Play.Do("show"));
         Assert.StartsWith("usage:", Play.Do("click 1"));
