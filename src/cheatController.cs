@@ -57,7 +57,7 @@ public class cheatController : MonoBehaviour
 
     public void cheatDraw()
     {
-        if(gController.getHandList(true).Count < 6)
+        if(gController.getHandList(true).Count < gameController.MAX_HAND_CARDS)
         {
             UR.SH.changePhaseTurnSoud();
             btnDraw.interactable = false;
@@ -73,7 +73,7 @@ public class cheatController : MonoBehaviour
 
     public void cheatHp()
     {
-        if (gController.lifePlayer < 20)
+        if (gController.lifePlayer < gameController.STARTING_LIFE)
         {
             UR.SH.changePhaseTurnSoud();
             btnHP.interactable = false;
@@ -258,7 +258,7 @@ public class cheatController : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        if (gController.getHandList(true).Count >= 6)
+        if (gController.getHandList(true).Count >= gameController.MAX_HAND_CARDS)
         {
             btnDraw.interactable = false;
         }
@@ -268,7 +268,7 @@ public class cheatController : MonoBehaviour
         }
 
 
-        if (gController.lifePlayer >= 20)
+        if (gController.lifePlayer >= gameController.STARTING_LIFE)
         {
             btnHP.interactable = false;
         }

@@ -246,11 +246,11 @@ public class combatController : MonoBehaviour
                 {
                     // Life gained equals the attack value, capped at 20. For example, 18 life plus
                     // an attack of 4 gives 20.
-                    this.gController.lifePlayer = (int)Math.Clamp(this.gController.lifePlayer + attacker.cAtck, 0, 20);
+                    this.gController.lifePlayer = Math.Clamp(this.gController.lifePlayer + attacker.cAtck, 0, gameController.STARTING_LIFE);
                 }
                 else
                 {
-                    this.gController.lifeEnemy = (int)Math.Clamp(this.gController.lifeEnemy + attacker.cAtck, 0, 20);
+                    this.gController.lifeEnemy = Math.Clamp(this.gController.lifeEnemy + attacker.cAtck, 0, gameController.STARTING_LIFE);
                 }
             }
         }
@@ -268,11 +268,11 @@ public class combatController : MonoBehaviour
                 {
                     // The target's life steal uses its cAtck, not the counter damage it dealt, and
                     // heals the side that owns the target.
-                    this.gController.lifeEnemy = (int)Math.Clamp(this.gController.lifeEnemy + target.cAtck, 0, 20);
+                    this.gController.lifeEnemy = Math.Clamp(this.gController.lifeEnemy + target.cAtck, 0, gameController.STARTING_LIFE);
                 }
                 else
                 {
-                    this.gController.lifePlayer = (int)Math.Clamp(this.gController.lifePlayer + target.cAtck, 0, 20);
+                    this.gController.lifePlayer = Math.Clamp(this.gController.lifePlayer + target.cAtck, 0, gameController.STARTING_LIFE);
                 }
             }
         }
@@ -418,7 +418,7 @@ public class combatController : MonoBehaviour
 
             // Lifeleech effect active
             if (cEff.lifeLeech) {
-                this.gController.lifePlayer = (int)Math.Clamp(this.gController.lifePlayer + attacker.cAtck, 0, 20);
+                this.gController.lifePlayer = Math.Clamp(this.gController.lifePlayer + attacker.cAtck, 0, gameController.STARTING_LIFE);
                 this.gController.life_Player.text = this.gController.lifePlayer.ToString();
             }
             // Damage point of life
@@ -470,7 +470,7 @@ public class combatController : MonoBehaviour
 
             // Lifeleech effect active
             if (cEff.lifeLeech) { 
-                this.gController.lifeEnemy = (int)Math.Clamp(this.gController.lifeEnemy + attacker.cAtck, 0, 20);
+                this.gController.lifeEnemy = Math.Clamp(this.gController.lifeEnemy + attacker.cAtck, 0, gameController.STARTING_LIFE);
                 this.gController.life_Enemy.text = this.gController.lifeEnemy.ToString();
             }
             // Damage point of life

@@ -162,12 +162,12 @@ public class gameController : MonoBehaviour {
             lifePlayer = Math.Min(lifePlayer + amount, STARTING_LIFE);
             if(lifePlayer > 0) life_Player.text = "" + lifePlayer;
             else {life_Player.text = "0"; gameOverController.GameState = gameOverController.GameOverState.Lose; over = true;}
-            life_Player_mask.position = new Vector2(2 * (ZERO_MASK_X + DIST_MASK_X * (lifePlayer / 20.0f)), life_Player_mask.position.y);
+            life_Player_mask.position = new Vector2(2 * (ZERO_MASK_X + DIST_MASK_X * (lifePlayer / (float)STARTING_LIFE)), life_Player_mask.position.y);
         } else {
             lifeEnemy = Math.Min(lifeEnemy + amount, STARTING_LIFE);
             if(lifeEnemy > 0) life_Enemy.text = "" + lifeEnemy;
             else {life_Enemy.text = "0"; gameOverController.GameState = gameOverController.GameOverState.Win; over= true;}
-            life_Enemy_mask.position = new Vector2(2 * (ZERO_MASK_X + DIST_MASK_X * (lifeEnemy / 20.0f)), life_Enemy_mask.position.y);
+            life_Enemy_mask.position = new Vector2(2 * (ZERO_MASK_X + DIST_MASK_X * (lifeEnemy / (float)STARTING_LIFE)), life_Enemy_mask.position.y);
         }
         //Ending the game in our little menu
         if(over) {

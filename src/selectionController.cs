@@ -344,7 +344,7 @@ public class selectionController : MonoBehaviour
     /// </summary>
     public void startSelectCard(GameObject selectedCard, bool sound)
     {
-        if (selectedNum < 40)
+        if (selectedNum < cardHandler.DECK_SIZE_MAX)
         {
             if(sound)
                 UR.SH.playCardDrawSound();
@@ -383,7 +383,7 @@ public class selectionController : MonoBehaviour
 
         int numSelectedNames = selNamesList.Count;
         // Done stays enabled only for 20 to 40 selected cards.
-        doneBtn.interactable = !(numSelectedNames > 40 || numSelectedNames < 20);
+        doneBtn.interactable = !(numSelectedNames > cardHandler.DECK_SIZE_MAX || numSelectedNames < cardHandler.DECK_SIZE_MIN);
     }
 
     /// <summary>
@@ -394,7 +394,7 @@ public class selectionController : MonoBehaviour
     {
         selNamesList.Remove(selectedName);
         int numSelectedNames = selNamesList.Count;
-        doneBtn.interactable = !(numSelectedNames > 40 || numSelectedNames < 20);
+        doneBtn.interactable = !(numSelectedNames > cardHandler.DECK_SIZE_MAX || numSelectedNames < cardHandler.DECK_SIZE_MIN);
 
         orderSelected();
 
@@ -465,7 +465,7 @@ public class selectionController : MonoBehaviour
                 UR.CH.playerDeck[j] = node.Value.GetComponent<CardSelect>().selectedCard.GetComponent<CardHand>().cGenRef.cId;
             }
 
-            for (int j = selNamesList.Count; j < 40; j++)
+            for (int j = selNamesList.Count; j < cardHandler.DECK_SIZE_MAX; j++)
             {
                 UR.CH.playerDeck[j] = 255;
             }
