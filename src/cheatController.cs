@@ -158,13 +158,13 @@ public class cheatController : MonoBehaviour
                 gController.checkDeath(false);
             }
             
-            UR.WrH.pushOutgoingMsg(9u, 0u, new byte[1] { (byte)1 },0);
+            UR.WrH.pushOutgoingMsg(9u, 0u, new byte[1] { 1 },0);
         }
         else
         {
             UR.debug("FALSE CALL");
             changeMarks(false);
-            UR.WrH.pushOutgoingMsg(9u, 0u, new byte[1] { (byte)0 },0);
+            UR.WrH.pushOutgoingMsg(9u, 0u, new byte[1] { 0 },0);
         }
     }
 

@@ -278,7 +278,7 @@ public class combatController : MonoBehaviour
         }
 
         // Focus: Effect lasts until enemy attack (aegis removes daze)
-        if (!cEffTar.aegis && target.GetComponent<CardField>().cGenRef.GetComponent<focus>() != null)
+        if (!cEffTar.aegis && target.cGenRef.GetComponent<focus>() != null)
         {
             // Need to restore both Atk and Hp after attack stops
             target.cHp = Math.Min(target.cHp, target.cHp_original);
@@ -287,7 +287,7 @@ public class combatController : MonoBehaviour
             cEffTar.focusing = false;
         }
 
-        if (!cEffAtt.aegis && attacker.GetComponent<CardField>().cGenRef.GetComponent<focus>() != null)
+        if (!cEffAtt.aegis && attacker.cGenRef.GetComponent<focus>() != null)
         {
             // Need to restore both Atk and Hp after attack stops 
             attacker.cHp = Math.Min(attacker.cHp, attacker.cHp_original);

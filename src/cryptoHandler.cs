@@ -173,7 +173,7 @@ public class cryptoHandler : MonoBehaviour
     /// count is the turn number, so it must be below 80.
     /// </summary>
     public int decryptCard(int count, byte keyByte) {
-        return (int)(hdb[count] ^ keyByte);
+        return hdb[count] ^ keyByte;
     }
 
     public byte getHDB_key(int count) {

@@ -403,7 +403,7 @@ public class gameController : MonoBehaviour {
         orderEnemyHand();
 
         //Get ID
-        CardGeneral cGen = UR.CH.cards[(int)cardID].GetComponent<CardGeneral>();
+        CardGeneral cGen = UR.CH.cards[cardID].GetComponent<CardGeneral>();
         CardField cF = null;
 
         //Spend Money
@@ -447,8 +447,8 @@ public class gameController : MonoBehaviour {
         int[] cardArr = { 0,1,2,3,4,5,6,7 };
         int p = UnityEngine.Random.Range(0, cardArr.Length);
         onEnemyCardUse((uint)cardArr[p], 
-            (byte)0, (byte)255,
-            (byte)0, (byte)0);
+            0, 255,
+            0, 0);
     }
 	//Call this function to message enemy, where the message will be a byte array, where
 	//for [i] in message, each byte is a parameter storing a number of functions

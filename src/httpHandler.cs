@@ -42,7 +42,7 @@ public class httpHandler : MonoBehaviour
         yield return www.SendWebRequest();
         if(www.error == null) {
             UR.debug("Connection Test:");
-            UR.debug(www.downloadHandler.text.ToString());
+            UR.debug(www.downloadHandler.text);
         } else {
             UR.debug("Connection Failed, Server Error:");
             UR.debugError(www.error);

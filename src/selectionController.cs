@@ -148,7 +148,7 @@ public class selectionController : MonoBehaviour
                     // Position in a row-major grid of MAX_COLS columns; e.g. the 10th copy (index
                     // 9) lands at column 1, row 1.
                     Vector3 pos = new Vector3(selectMark.position.x + b * spaceSelect.x, selectMark.position.y - a * spaceSelect.y);
-                    GameObject dropPoint = Instantiate(emptyObj, pos, Quaternion.identity, transform);
+                    Instantiate(emptyObj, pos, Quaternion.identity, transform);
                     GameObject card = Instantiate(UR.CH.cards[j].GetComponent<CardGeneral>().cHandRef.gameObject, pos, Quaternion.identity, transform);
                     card.GetComponent<CardHand>().selectInit();
 
@@ -373,7 +373,7 @@ public class selectionController : MonoBehaviour
         yield return new WaitForSeconds(timer);
         selectedCard.GetComponent<CardHand>().selectStarted = false;
         GameObject selNameObj = Instantiate(selectedNamePrefab, canvasTarger, Quaternion.identity, canvas.transform);
-        selNameObj.GetComponent<CardSelect>().initS(selectedCard, GetComponent<selectionController>());
+        selNameObj.GetComponent<CardSelect>().initS(selectedCard, this);
         selNamesList.AddLast(selNameObj);
         movingPicks--;
         // Entries returned while this card moved leave gaps that are closed now.

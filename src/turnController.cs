@@ -204,16 +204,16 @@ public class turnController : MonoBehaviour
     }
 
     /// <summary>
-    /// Snaps each player field card to its currentTarget; the cast drops z to 0.
+    /// Snaps each player field card to its currentTarget, at z 0.
     /// </summary>
     void prepForCombat() {
         if(gController.getFieldList(true).Count == 0)
             return;
         LinkedListNode<GameObject> seeker = gController.getFieldList(true).First;
-        seeker.Value.transform.position = (Vector2) seeker.Value.GetComponent<CardField>().currentTarget;
+        seeker.Value.transform.position = seeker.Value.GetComponent<CardField>().currentTarget;
         for(int i = 1; i < (gController.getFieldList(true)).Count; i++) {
             seeker = seeker.Next;
-            seeker.Value.transform.position = (Vector2) seeker.Value.GetComponent<CardField>().currentTarget;
+            seeker.Value.transform.position = seeker.Value.GetComponent<CardField>().currentTarget;
         }
     }
 

@@ -203,7 +203,7 @@ public class wrtcHandler : MonoBehaviour
 
             Byte[] iCandBytes = serializeIceCandInit(iCand);
 
-            await UR.WsH.socketSend((byte)10, iCandBytes);
+            await UR.WsH.socketSend(10, iCandBytes);
         };
 
         peer.OnIceConnectionChange = change =>
@@ -456,7 +456,7 @@ public class wrtcHandler : MonoBehaviour
             // The send runs on a thread-pool task, and the coroutine waits for it by polling each
             // frame.
             Task delayTask = Task.Run(() => {
-                return UR.WsH.socketSend((byte)8, descBytes);
+                return UR.WsH.socketSend(8, descBytes);
             });
             yield return new WaitUntil(() => delayTask.IsCompleted);
         }
@@ -492,7 +492,7 @@ public class wrtcHandler : MonoBehaviour
             UR.debug("WebRTC: Sending Media Answer");
             Byte[] descBytes = serializeSessionDesc(desc);
             Task delayTask = Task.Run(() => {
-                return UR.WsH.socketSend((byte)9, descBytes);
+                return UR.WsH.socketSend(9, descBytes);
             }); yield return new WaitUntil(() => delayTask.IsCompleted);
         }
     }
@@ -577,8 +577,7 @@ public class wrtcHandler : MonoBehaviour
     }
     RTCSessionDescription deserializeSessionDesc(Byte[] descBytes, int offset = 0)
     {
-        RTCSessionDescription desc = new RTCSessionDescription() { type = (RTCSdpType)descBytes[offset], sdp = Encoding.UTF8.GetString(descBytes, 1 + offset, descBytes.Length - (1 + offset)) };
-        return desc;
+        return new RTCSessionDescription() { type = (RTCSdpType)descBytes[offset], sdp = Encoding.UTF8.GetString(descBytes, 1 + offset, descBytes.Length - (1 + offset)) };
     }
     /// <summary>
     /// Layout: 2-byte candidate length, candidate text, sdpMid text, 1-byte has-index flag, 4-byte

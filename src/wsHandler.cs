@@ -138,7 +138,7 @@ public class wsHandler : MonoBehaviour
     }
     async Task ConnectionCheck()
     {
-        await socketSend((byte)0);
+        await socketSend(0);
     }
     async Task RequestReconnect()
     {
@@ -147,12 +147,12 @@ public class wsHandler : MonoBehaviour
     async Task RequestQueueExit()
     {
         UR.debug("Requesting queue exit");
-        await socketSend((byte)11);
+        await socketSend(11);
     }
     async Task RequestSessionExitEmpty()
     {
         UR.debug("Requesting game exit empty");
-        await socketSend((byte)12);
+        await socketSend(12);
     }
 
 
