@@ -275,11 +275,11 @@ public class gameController : MonoBehaviour {
         if(playSound) UR.SH.playCardDrawSound();
     }
     public void holdCard(GameObject hCard) {
-        bool b = hCard != null;
-        holdingCard = b;
+        bool holding = hCard != null;
+        holdingCard = holding;
         heldCard = hCard;
         //Update possible targets
-        eController.updateHoldTargets(b);
+        eController.updateHoldTargets(holding);
     }
     public bool checkSummonPlayer(CardHand cH, bool blink) {
         //If there's space in the field

@@ -132,8 +132,8 @@ public class selectionController : MonoBehaviour
         preSelCardsList = new List<GameObject>();
         selNamesList = new LinkedList<GameObject>();
 
-        int a = 0;
-        int b = 0;
+        int row = 0;
+        int col = 0;
         for (int j = 0; j < UR.CH.cards.Length; j++)
         {
             // The faction is the tens digit of the card id, e.g. id 23 gives faction 2; cards are
@@ -147,18 +147,18 @@ public class selectionController : MonoBehaviour
                 {
                     // Position in a row-major grid of MAX_COLS columns; e.g. the 10th copy (index
                     // 9) lands at column 1, row 1.
-                    Vector3 pos = new Vector3(selectMark.position.x + b * spaceSelect.x, selectMark.position.y - a * spaceSelect.y);
+                    Vector3 pos = new Vector3(selectMark.position.x + col * spaceSelect.x, selectMark.position.y - row * spaceSelect.y);
                     Instantiate(emptyObj, pos, Quaternion.identity, transform);
                     GameObject card = Instantiate(UR.CH.cards[j].GetComponent<CardGeneral>().cHandRef.gameObject, pos, Quaternion.identity, transform);
                     card.GetComponent<CardHand>().selectInit();
 
                     preSelCardsList.Add(card);
 
-                    b++;
-                    if (b >= MAX_COLS)
+                    col++;
+                    if (col >= MAX_COLS)
                     {
-                        b = 0;
-                        a++;
+                        col = 0;
+                        row++;
                     }
                 }
             }
@@ -196,16 +196,16 @@ public class selectionController : MonoBehaviour
         {
             return;
         }
-        int a = 0;
-        int b = 0;
+        int row = 0;
+        int col = 0;
         for (int i = 0; i < preSelCardsList.Count; i++)
         {
-            preSelCardsList[i].GetComponent<CardHand>().selectMoveTowards(new Vector2(selectMark.position.x + b * spaceSelect.x, selectMark.position.y - a * spaceSelect.y));
-            b++;
-            if (b >= MAX_COLS)
+            preSelCardsList[i].GetComponent<CardHand>().selectMoveTowards(new Vector2(selectMark.position.x + col * spaceSelect.x, selectMark.position.y - row * spaceSelect.y));
+            col++;
+            if (col >= MAX_COLS)
             {
-                b = 0;
-                a++;
+                col = 0;
+                row++;
             }
         }
     }

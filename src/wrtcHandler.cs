@@ -15,7 +15,7 @@ using System;
 public class wrtcHandler : MonoBehaviour
 {
     public delegate void messageRecievedDelegate(Byte[] msg);
-    public delegate void messageBoutToSendDelegate();
+    public delegate void messageAboutToSendDelegate();
 
     public delegate void gameStartedDelegate();
     public delegate void gameEndedDelegate();
@@ -48,7 +48,7 @@ public class wrtcHandler : MonoBehaviour
     /// </summary>
     public gameStartedDelegate gameEnded;
     public List<messageRecievedDelegate> msgRecievedEvents;
-    public List<messageBoutToSendDelegate> msgAboutToSendEvents;
+    public List<messageAboutToSendDelegate> msgAboutToSendEvents;
     public dataChannelsRecreatedDelegate dataChannelsRecreated;
 
     private void Awake()
@@ -66,7 +66,7 @@ public class wrtcHandler : MonoBehaviour
             outgoingQList = new List<Queue<Byte[]>>();
             outgoingQListSize = new List<uint>();
             msgRecievedEvents = new List<messageRecievedDelegate>();
-            msgAboutToSendEvents = new List<messageBoutToSendDelegate>();
+            msgAboutToSendEvents = new List<messageAboutToSendDelegate>();
         }
     }
 
@@ -305,14 +305,14 @@ public class wrtcHandler : MonoBehaviour
 
             // Placeholder handlers keep every slot non-null so callers can replace an entry by
             // index.
-            msgRecievedEvents.Add(new messageRecievedDelegate(nonNullFunc2));
-            msgAboutToSendEvents.Add(new messageBoutToSendDelegate(nonNullFunc1));
+            msgRecievedEvents.Add(new messageRecievedDelegate(emptyMsgRecieved));
+            msgAboutToSendEvents.Add(new messageAboutToSendDelegate(emptyAboutToSend));
         }
 
         dataChannelsRecreated?.Invoke();
     }
-    void nonNullFunc1() { }
-    void nonNullFunc2(Byte[] msg) { }
+    void emptyAboutToSend() { }
+    void emptyMsgRecieved(Byte[] msg) { }
 
     /// <summary>
     /// Coroutines are never stopped, so they keep running across configurePeer; they read the lists
